@@ -1,6 +1,6 @@
 using System;
 using Microsoft.Win32;
-namespace Ixtelio.Tapir{
+namespace Ixtelio.Tapir.Legacy{
 sealed class Rhythm{
  public Settings Options; public bool Paused; public double Remaining,Duration; public Gesture Current=Gesture.Idle; double blinkDue,nextGesture=60; readonly Random random=new Random();
  public Rhythm(Settings s){Options=s;Reset();}

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Globalization;
 using System.Windows.Forms;
-namespace Ixtelio.Tapir {
+namespace Ixtelio.Tapir.Legacy {
 sealed class Settings {
  public int PauseMinutes=30,WalkSeconds=20,BlinkMinutes=5,IdleSeconds=300,Size=224,Monitor=0;
  public bool BlinkEnabled=false,Walking=true,ReducedMotion=false,FullscreenQuiet=true,TrayOnly=false;
