@@ -8,13 +8,13 @@ using Xunit;
 namespace Ixtelio.Tapir.Tests;
 
 /// <summary>
-/// Runs Tapir.exe as a user does, under mono, with a home folder of its own so that the
+/// Runs Tapir.exe as a user does, through stubs/run, with a home folder of its own so that the
 /// user's settings and registry stay untouched. Needs an X display (xvfb-run).
 /// </summary>
 public class ProgramTests {
     readonly string home=Path.Combine(Path.GetTempPath(),"tapir-home-"+Guid.NewGuid().ToString("N"));
     Process Start(params string[] args) {
-        var info=new ProcessStartInfo("mono","\""+Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,"../../../../src/bin/Debug/net48/Tapir.exe"))+"\" \""+string.Join("\" \"",args)+"\"") { UseShellExecute=false };
+        var info=new ProcessStartInfo(Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,"../../../../stubs/run")),"\""+string.Join("\" \"",args)+"\"") { UseShellExecute=false };
         info.EnvironmentVariables["HOME"]=home; info.EnvironmentVariables.Remove("XDG_DATA_HOME");
         return Process.Start(info);
     }
@@ -47,5 +47,11 @@ public class ProgramTests {
         Run("--settings-preview",file);
         using var shot=new Bitmap(file);
         Assert.Equal(new Size(800,820),shot.Size);
+    }
+
+    [Fact]
+    public void CompanionStartsAndStaysUpUntilStopped() {
+        using var p=Start();
+        try { Assert.False(p.WaitForExit(8000)); } finally { if(!p.HasExited) p.Kill(); }
     }
 }

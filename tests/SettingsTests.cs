@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Ixtelio.Tapir.Tests;
@@ -47,5 +50,34 @@ public class SettingsTests {
         var s=Settings.Load();
         Assert.Equal(7,s.BlinkMinutes); Assert.Equal(180,s.Size); Assert.True(s.TrayOnly);
         Assert.False(File.Exists(Settings.FilePath+".tmp"));
+    }
+
+    /// <summary>
+    /// Clicks "Enregistrer" with one box ticked or unticked. The Run key is created as Windows has
+    /// it, and the user's own Run value is put back afterwards.
+    /// </summary>
+    static void SaveFromWindow(string box,bool value) {
+        using var window=new SettingsWindow(new Settings());
+        window.Show();
+        var controls=window.Controls.Cast<Control>().ToList();
+        for(int i=0;i<controls.Count;i++) controls.AddRange(controls[i].Controls.Cast<Control>());
+        ((CheckBox)controls.Single(c=>c.Text==box)).Checked=value;
+        ((Button)controls.Single(c=>c.Text=="Enregistrer")).PerformClick();
+        Assert.Equal(DialogResult.OK,window.DialogResult);
+    }
+
+    [Fact]
+    public void EnregistrerWritesSettingsAndRunValue() {
+        const string path=@"Software\Microsoft\Windows\CurrentVersion\Run";
+        static object Run() { using var key=Registry.CurrentUser.CreateSubKey(path); return key.GetValue("IxtelioTapirCompagnon"); }
+        var mine=Run();
+        try {
+            SaveFromWindow("Lancer à l’ouverture de ma session Windows",true);
+            Assert.True(Settings.Load().AutoStart);
+            Assert.Equal("\""+Application.ExecutablePath+"\"",Run());
+            SaveFromWindow("Personnage uniquement dans la zone système",false);
+            Assert.False(Settings.Load().TrayOnly);
+            Assert.Null(Run());
+        } finally { if(mine!=null) using(var key=Registry.CurrentUser.CreateSubKey(path)) key.SetValue("IxtelioTapirCompagnon",mine); }
     }
 }
