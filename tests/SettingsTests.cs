@@ -52,6 +52,15 @@ public class SettingsTests {
         Assert.False(File.Exists(Settings.FilePath+".tmp"));
     }
 
+    [Fact]
+    public void OlderSetKeepsDefaultsForOutOfRangeOrNonNumericValues() {
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME",Environment.GetEnvironmentVariable("XDG_DATA_HOME"));
+        Directory.CreateDirectory(Legacy.Settings.Folder);
+        File.WriteAllLines(Legacy.Settings.Path,new[]{"ConfigVersion=1","PauseMinutes=10","WalkSeconds=abc","IdleSeconds=5000"});
+        var s=Legacy.Settings.Load();
+        Assert.Equal(new[]{30,20,300},new[]{s.PauseMinutes,s.WalkSeconds,s.IdleSeconds});
+    }
+
     /// <summary>
     /// Clicks "Enregistrer" with one box ticked or unticked. The Run key is created as Windows has
     /// it, and the user's own Run value is put back afterwards.
