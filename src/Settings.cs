@@ -27,19 +27,20 @@ public class Settings {
     public static string DirectoryPath=>Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),"Ixtelio","TapirCompagnon");
     public static string FilePath=>Path.Combine(DirectoryPath,"settings.xml");
     public static Settings Load() { try {
-        using(var stream=File.OpenRead(FilePath)) {
-            var s=(Settings)new XmlSerializer(typeof(Settings)).Deserialize(stream);
-            // One-time migration: an older stored 120-second idle threshold becomes 900. The flag
-            // keeps later loads from changing the value again.
-            if(!s.IdleThresholdMigrated) {
-                if(s.IdleSeconds==120) s.IdleSeconds=900;
-                s.IdleThresholdMigrated=true;
-                // If this save fails, the migration simply runs again on the next load.
-                try { s.Save(); } catch(Exception error) when(error is IOException or UnauthorizedAccessException) { }
-            }
-            // A missing file, unreadable XML (which XmlSerializer reports as
-            // InvalidOperationException) or denied access all fall back to defaults.
-            s.Validate(); return s; } } catch(Exception e) when(e is IOException or InvalidOperationException or UnauthorizedAccessException) { return new(); } }
+        Settings s;
+        // The stream is closed before the migration below saves over the file.
+        using(var stream=File.OpenRead(FilePath)) s=(Settings)new XmlSerializer(typeof(Settings)).Deserialize(stream);
+        // One-time migration: an older stored 120-second idle threshold becomes 900. The flag
+        // keeps later loads from changing the value again.
+        if(!s.IdleThresholdMigrated) {
+            if(s.IdleSeconds==120) s.IdleSeconds=900;
+            s.IdleThresholdMigrated=true;
+            // If this save fails, the migration simply runs again on the next load.
+            try { s.Save(); } catch(Exception error) when(error is IOException or UnauthorizedAccessException) { }
+        }
+        // A missing file, unreadable XML (which XmlSerializer reports as
+        // InvalidOperationException) or denied access all fall back to defaults.
+        s.Validate(); return s; } catch(Exception e) when(e is IOException or InvalidOperationException or UnauthorizedAccessException) { return new(); } }
     /// <summary>
     /// Writing to a .tmp file first means an interrupted write never truncates settings.xml.
     /// </summary>
