@@ -214,7 +214,7 @@ sealed class SettingsWindow : Form {
         /// The last argument counts down from 1 toward 0 once per duration. For example, with
         /// duration 20 at 25 s: 1 − 5/20 = 0.75.
         /// </summary>
-        protected override void OnPaint(PaintEventArgs e) => Art.Draw(e.Graphics,Width,ClientSize.Height,state,time.Elapsed.TotalSeconds,1-time.Elapsed.TotalSeconds%duration/duration,false);
+        protected override void OnPaint(PaintEventArgs e) => Art.Draw(e.Graphics,ClientSize.Width,ClientSize.Height,state,time.Elapsed.TotalSeconds,1-time.Elapsed.TotalSeconds%duration/duration,false);
         /// <summary>
         /// The timer is disposed with the form so it stops invalidating after the form closes.
         /// </summary>
