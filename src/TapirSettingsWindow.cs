@@ -22,7 +22,7 @@ namespace Ixtelio.Tapir.Legacy {
         public SettingsWindow(Settings settings) {
             Text="Réglages — Tapir Compagnon";Font=new Font("Segoe UI",9);StartPosition=FormStartPosition.CenterScreen;FormBorderStyle=FormBorderStyle.FixedDialog;MaximizeBox=false;MinimizeBox=false;ClientSize=new Size(458,452);BackColor=Color.FromArgb(247,245,239);
             var title=L("Tapir Compagnon","Segoe UI",17,FontStyle.Bold,24,20);title.Size=new Size(390,32);Controls.Add(title);
-            var subtitle=L("Signalisation accessible, discrète et contrôlable.",13,20,54);subtitle.ForeColor=Color.FromArgb(141,101,69);subtitle.Size=new Size(390,24);Controls.Add(subtitle);
+            var subtitle=L("Signalisation accessible, discrète et contrôlable.",13F,20,54);subtitle.ForeColor=Color.FromArgb(141,101,69);subtitle.Size=new Size(390,24);Controls.Add(subtitle);
             // N sets the bounds before the value, and a value outside them throws. The incoming
             // settings must lie in these ranges, the same ones Load accepts.
             pause=N(settings.PauseMinutes,15,240);walk=N(settings.WalkSeconds,5,180);blink=N(settings.BlinkMinutes,1,15);idle=N(settings.IdleSeconds,30,3600);

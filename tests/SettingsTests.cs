@@ -61,6 +61,13 @@ public class SettingsTests {
         Assert.Equal(new[]{30,20,300},new[]{s.PauseMinutes,s.WalkSeconds,s.IdleSeconds});
     }
 
+    [Fact]
+    public void OlderWindowSubtitleSitsUnderTheTitleInItsFontSize() {
+        using var window=new Legacy.SettingsWindow(new Legacy.Settings());
+        var subtitle=window.Controls.Cast<Control>().Single(c=>c.Text.StartsWith("Signalisation"));
+        Assert.Equal(new[]{13,20,54},new[]{(int)subtitle.Font.Size,subtitle.Left,subtitle.Top});
+    }
+
     /// <summary>
     /// Clicks "Enregistrer" with one box ticked or unticked. The Run key is created as Windows has
     /// it, and the user's own Run value is put back afterwards.
