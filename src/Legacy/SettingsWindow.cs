@@ -8,10 +8,10 @@ namespace Ixtelio.Tapir.Legacy {
     /// copy.
     /// </summary>
     sealed class SettingsWindow : Form {
-        NumericUpDown pause = new NumericUpDown();
-        NumericUpDown walk = new NumericUpDown();
-        NumericUpDown blink = new NumericUpDown();
-        NumericUpDown idle = new NumericUpDown();
+        NumericUpDown pause;
+        NumericUpDown walk;
+        NumericUpDown blink;
+        NumericUpDown idle;
         ComboBox size = new ComboBox();
         ComboBox monitor = new ComboBox();
         CheckBox blinkEnabled = new CheckBox();
