@@ -85,6 +85,6 @@ namespace Ixtelio.Tapir.Legacy {
         /// blocks, the first six at x=6 and the rest 78 px further right, then the text at x=56. A
         /// drawing exception leaves the caption blank instead of escaping the paint handler.
         /// </summary>
-        protected override void OnPaint(PaintEventArgs e){try{e.Graphics.SmoothingMode=System.Drawing.Drawing2D.SmoothingMode.None;e.Graphics.PixelOffsetMode=System.Drawing.Drawing2D.PixelOffsetMode.Half;int x=6,y=10,u=6;Color red=Color.FromArgb(225,28,55);for(int i=0;i<u;i++)using(var b=new SolidBrush(red))e.Graphics.FillRectangle(b,x+Sprites[i,0]*u,y+Sprites[i,1]*u,u,u);x+=13*u;for(int i=u;i<Sprites.GetLength(0);i++)using(var b=new SolidBrush(red))e.Graphics.FillRectangle(b,x+Sprites[i,0]*u,y+Sprites[i,1]*u,u,u);using(var b=new SolidBrush(ForeColor))e.Graphics.DrawString(Text,Font,b,new PointF(56,9));}catch{}}
+        protected override void OnPaint(PaintEventArgs e){try{e.Graphics.SmoothingMode=System.Drawing.Drawing2D.SmoothingMode.None;e.Graphics.PixelOffsetMode=System.Drawing.Drawing2D.PixelOffsetMode.Half;int x=6,y=10,u=6;Color red=Color.FromArgb(225,28,55);for(int i=0;i<u;i++)using(var b=new SolidBrush(red))e.Graphics.FillRectangle(b,x+Blocks[i,0]*u,y+Blocks[i,1]*u,u,u);x+=13*u;for(int i=u;i<Blocks.GetLength(0);i++)using(var b=new SolidBrush(red))e.Graphics.FillRectangle(b,x+Blocks[i,0]*u,y+Blocks[i,1]*u,u,u);using(var b=new SolidBrush(ForeColor))e.Graphics.DrawString(Text,Font,b,new PointF(56,9));}catch{}}
     }
 }
